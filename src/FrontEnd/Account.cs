@@ -4,6 +4,21 @@ using System.Collections;
 
 namespace FrontEnd
 {
+	public enum AccessLevel
+	{
+		Player,
+		Counselor,
+		GameMaster,
+		Seer,
+		Administrator
+	}
+
+	public enum AccountStatus
+	{
+		Active,
+		Banned
+	}
+
 	public class Account
 	{
 		private ListViewItem m_LVI;

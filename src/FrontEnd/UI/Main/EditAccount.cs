@@ -166,7 +166,7 @@ namespace FrontEnd
 			// 
 			this.username.Location = new System.Drawing.Point(92, 4);
 			this.username.Name = "username";
-			this.username.ReadOnly = true;
+			this.username.Enabled = false;
 			this.username.Size = new System.Drawing.Size(188, 20);
 			this.username.TabIndex = 7;
 			this.username.Text = "";
