@@ -1,5 +1,5 @@
 MCS = mcs
-REFS = -r:System.Windows.Forms.dll -r:System.Drawing.dll -r:System.ServiceProcess.dll -r:System.Data.dll
+REFS = -r:System.Windows.Forms.dll -r:System.Drawing.dll -r:System.ServiceProcess.dll -r:System.Data.dll -r:System.Security.dll
 SOURCES = $(shell find src -name '*.cs')
 TESTS = $(wildcard tests/*.cs)
 

@@ -31,5 +31,25 @@ namespace FrontEnd.Tests
 				Assert.AreEqual( "newbie", a.Username );
 			}
 		}
+
+		[Test]
+		public void CancelKeepsTheAccessList()
+		{
+			Account a = new Account();
+			a.AccessList.Add( "10.*" );
+
+			using ( EditAccount ed = new EditAccount( a ) )
+			{
+				ed.Show();
+
+				((ListBox)StartTests.Field( ed, "accesslist" )).SelectedIndex = 0;
+				((Button)StartTests.Field( ed, "removeAccess" )).PerformClick();
+				((TextBox)StartTests.Field( ed, "accessStr" )).Text = "127.*";
+				((Button)StartTests.Field( ed, "addAccess" )).PerformClick();
+				((Button)StartTests.Field( ed, "cancel" )).PerformClick();
+
+				Assert.AreEqual( new object[]{ "10.*" }, a.AccessList.ToArray() );
+			}
+		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using NUnit.Framework;
 
 namespace FrontEnd.Tests
@@ -21,6 +23,31 @@ namespace FrontEnd.Tests
 				Assert.AreSame( form, MainForm.Instance );
 				Assert.AreEqual( 4, ((TabControl)Field( form, "tab" )).TabPages.Count );
 				Assert.AreEqual( 2, ((ImageList)Field( form, "TabImages" )).Images.Count );
+			}
+		}
+
+		[Test]
+		public void SavedPasswordIsNotPlainText()
+		{
+			using ( MainForm form = new MainForm() )
+			{
+				TextBox password = (TextBox)Field( form, "password" );
+				password.Text = "secret";
+				form.SaveSettings();
+
+				try
+				{
+					using ( RegistryKey key = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\RunUO\\FrontEnd" ) )
+						StringAssert.DoesNotContain( "secret", Encoding.UTF8.GetString( (byte[])key.GetValue( "Password" ) ) );
+
+					password.Text = "";
+					Assert.IsTrue( form.LoadSettings() );
+					Assert.AreEqual( "secret", password.Text );
+				}
+				finally
+				{
+					Registry.LocalMachine.DeleteSubKeyTree( "SOFTWARE\\RunUO\\FrontEnd" ); // else the next form to start connects
+				}
 			}
 		}
 	}

@@ -65,6 +65,9 @@ namespace FrontEnd
 			{
 				m_Socket.EndConnect( result );
 
+				lock ( m_SendQueue )
+					m_SendQueue.Clear(); // drops a send that the last connection left unfinished
+
 				byte[] buffer = new byte[4];
 				Send( buffer ); // Initial hello packet to "sync" the stream
 
@@ -150,10 +153,10 @@ namespace FrontEnd
 
 			lock ( m_SendQueue )
 			{
-				if ( m_SendQueue.Count == 0 )
+				m_SendQueue.Enqueue( buff );
+
+				if ( m_SendQueue.Count == 1 )
 					m_Socket.BeginSend( buff, 0, buff.Length, SocketFlags.None, m_OnSend, null );
-				else
-					m_SendQueue.Enqueue( buff );
 			}
 		}
 
@@ -167,7 +170,15 @@ namespace FrontEnd
 			if ( m_Socket == null )
 				return;
 
-			int bytes = m_Socket.EndSend( result );
+			int bytes = 0;
+
+			try
+			{
+				bytes = m_Socket.EndSend( result );
+			}
+			catch
+			{
+			}
 
 			if ( bytes <= 0 )
 			{
@@ -193,9 +204,11 @@ namespace FrontEnd
 
 			lock ( m_SendQueue )
 			{
+				m_SendQueue.Dequeue();
+
 				if ( m_SendQueue.Count > 0 )
 				{
-					byte[] buff = (byte[])m_SendQueue.Dequeue();
+					byte[] buff = (byte[])m_SendQueue.Peek();
 					m_Socket.BeginSend( buff, 0, buff.Length, SocketFlags.None, m_OnSend, null );
 				}
 			}

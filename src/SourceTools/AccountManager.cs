@@ -782,7 +782,7 @@ namespace FrontEnd
 				key.SetValue( "ServerIP", this.serveraddr.Text );
 				key.SetValue( "Port", this.port.Text );
 				key.SetValue( "Username", this.username.Text );
-				key.SetValue( "Password", this.password.Text );
+				key.SetValue( "Password", System.Security.Cryptography.ProtectedData.Protect( System.Text.Encoding.UTF8.GetBytes( this.password.Text ), null, System.Security.Cryptography.DataProtectionScope.CurrentUser ) );
 			}
 			catch
 			{
@@ -832,7 +832,7 @@ namespace FrontEnd
 
 					try
 					{
-						this.password.Text = key.GetValue( "Password" ) as string;
+						this.password.Text = System.Text.Encoding.UTF8.GetString( System.Security.Cryptography.ProtectedData.Unprotect( (byte[])key.GetValue( "Password" ), null, System.Security.Cryptography.DataProtectionScope.CurrentUser ) );
 					}
 					catch
 					{

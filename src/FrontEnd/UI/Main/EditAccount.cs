@@ -366,11 +366,10 @@ namespace FrontEnd
 
 		private void removeAccess_Click(object sender, System.EventArgs e)
 		{
-			if ( accesslist.SelectedIndex < 0 || accesslist.SelectedIndex > m_Account.AccessList.Count )
+			if ( accesslist.SelectedIndex < 0 || accesslist.SelectedIndex >= accesslist.Items.Count )
 				return;
 
             m_AccessChanged = true;
-			m_Account.AccessList.RemoveAt( accesslist.SelectedIndex );
 			accesslist.Items.RemoveAt( accesslist.SelectedIndex );
 		}
 
@@ -387,7 +386,6 @@ namespace FrontEnd
 			}
 
             m_AccessChanged = true;
-			m_Account.AccessList.Add( accessStr.Text );
 			accesslist.Items.Add( accessStr.Text );
 
 			accesslist.SelectedItem = accessStr.Text;
