@@ -5,7 +5,7 @@ TESTS = $(wildcard tests/*.cs)
 
 all: bin/FrontEnd.exe bin/RunUOServer.exe bin/FrontEnd.Tests.dll
 
-bin/MainForm.resources: src/SourceTools/AccountManager.resx
+bin/MainForm.resources: src/FrontEnd/UI/Main/MainForm.resx
 	mkdir -p bin
 	resgen $< $@
 
