@@ -217,7 +217,7 @@ namespace FrontEnd
 			this.tab.SelectedIndex = 0;
 			this.tab.Size = new System.Drawing.Size(506, 284);
 			this.tab.TabIndex = 1;
-			this.tab.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
+			this.tab.SelectedIndexChanged += new System.EventHandler(this.tab_SelectedIndexChanged);
 			// 
 			// serviceTab
 			// 
@@ -960,7 +960,7 @@ namespace FrontEnd
 				return String.Format( "{0} Bytes", totalBytes );
 		}
 
-		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void tab_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			if( this.tab.SelectedTab == this.statsTab && m_Connection.Connected )
 				m_Connection.Send( new ServerInfoRequest() );
