@@ -899,7 +899,7 @@ namespace FrontEnd
 							string result = "";
 
 							while( (line = reader.ReadLine() ) != null )
-								result += (line += "\r\n");
+								result += line + "\r\n";
 
 							if( result != console.Text )
 							{
@@ -921,7 +921,7 @@ namespace FrontEnd
 			if( m_Connection.Connected )
 				connStatus.Text = String.Format( "Connection Status: Connected to {0}", m_Connection.RemoteIP );
 			else
-				connStatus.Text = String.Format( "Connection Status: Not Connected." );
+				connStatus.Text = "Connection Status: Not Connected.";
 		}
 
 		private void timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
